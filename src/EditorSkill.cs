@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Animations;
-using Mars.Client;
 using GamePlugins;
 using System;
 using System.IO;

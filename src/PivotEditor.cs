@@ -20,7 +20,6 @@ using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 using ET;
 using GamePlugins.InspectorEnhance;
-using GraphicAdapterEditor;
 
 public class PivotEditor : EditorWindow
 {
@@ -30,7 +29,7 @@ public class PivotEditor : EditorWindow
     /// This is the normalized pivot shared by all sprites, with (-1,-1) meaning unset. It is
     /// serialized so that the bound Vector2Field can edit it.
     /// </summary>
-    [InspectorEnhance.OnValueChanged(nameof(RefreshPivots))]
+    [GamePlugins.InspectorEnhance.OnValueChanged(nameof(RefreshPivots))]
     [SerializeField]
     private Vector2 Pivot;
 
@@ -426,13 +425,13 @@ public class PivotEditor : EditorWindow
     }
     
     /// <summary>
-    /// Rewrites every .png.meta under Assets\Res as raw text, turning "alignment: 0" (Center) into
+    /// Rewrites every .png.meta under Assets/Res as raw text, turning "alignment: 0" (Center) into
     /// "alignment: 9" (Custom) so that the stored pivot takes effect.
     /// </summary>
     [MenuItem("大侠立志传/修复锚点设置")]
     public static void RepairPivotSetting()
     {
-        string[] metas = Directory.GetFiles("Assets\\Res", "*.png.meta", SearchOption.AllDirectories);
+        string[] metas = Directory.GetFiles("Assets/Res", "*.png.meta", SearchOption.AllDirectories);
         foreach (string meta in metas)
         {
             FileHelper.CreateTextFile(meta, FileHelper.GetFileText(meta).Replace("alignment: 0", "alignment: 9"));

@@ -42,7 +42,7 @@ public class SkillEditor : ScriptableObject
     [LabelText("技能范围"), ShowInInspector]
     private SkillRangeType SkillRange = SkillRangeType.one;
     public List<LandPos> Lands { get; private set; } = new();
-    private Dictionary<string, AudioClip> MusicDic = new();
+    private Dictionary<string, AudioClip> MusicDic => AudioManager.Instance.MusicDic;
     public Dictionary<char, char> BaoJiDic { get; } = new();
     public Dictionary<char, char> ZhongDuDic { get; } = new();
     public Dictionary<char, char> LiuXueDic { get; } = new();
@@ -166,7 +166,7 @@ public class SkillEditor : ScriptableObject
 
     public IEnumerable<string> GetRoleNames()
     {
-        return Directory.GetDirectories(Path.Combine(Environment.CurrentDirectory, RoleImageDirectory)).Select(path => path.Substring(path.LastIndexOf('\\') + 1));
+        return Directory.GetDirectories(Path.Combine(Environment.CurrentDirectory, RoleImageDirectory)).Select(path => path.Substring(path.LastIndexOfAny(new[] { '\\', '/' }) + 1));
     }
 
     public IEnumerable<string> GetSkillNames()

@@ -1,0 +1,20 @@
+public enum SkillRangeType
+{
+    one,
+    SmallRow,
+    MiddleRow,
+    SmallColumn,
+    MiddleColumn,
+    SmallRice,
+    MiddleRice,
+    BigRice,
+    SmallCube,
+    MiddleCube,
+    BigCube,
+}
+
+public enum EmSkillPosition
+{
+    Chest,
+    Foot,
+}
