@@ -5,12 +5,11 @@ using UnityEngine;
 
 public static class FileHelper
 {
-    public static async Task<Texture2D> LoadTexture(string path)
+    public static Task<Texture2D> LoadTexture(string path)
     {
-        byte[] bytes = await File.ReadAllBytesAsync(path);
         Texture2D texture = new Texture2D(2, 2);
-        texture.LoadImage(bytes);
-        return texture;
+        texture.LoadImage(File.ReadAllBytes(path));
+        return Task.FromResult(texture);
     }
 
     public static void CreateFile(string path, byte[] bytes)

@@ -23,7 +23,7 @@ namespace UnityEditor
             public string path;
             public UnityEngine.Object main;
             public TextureImporter importer;
-            public (DateTime, long) stamp;
+            public string stamp;
         }
 
         private class AnimFile
@@ -122,9 +122,9 @@ namespace UnityEditor
             return Path.GetRelativePath(Directory.GetCurrentDirectory(), path).Replace('\\', '/');
         }
 
-        private static (DateTime, long) Stamp(string path)
+        private static string Stamp(string path)
         {
-            return File.Exists(path) ? (File.GetLastWriteTimeUtc(path), new FileInfo(path).Length) : default;
+            return string.Join(":", new[] { path, path + ".meta" }.Where(File.Exists).Select(f => File.GetLastWriteTimeUtc(f).Ticks + "/" + new FileInfo(f).Length));
         }
 
         private static Entry Get(string path)

@@ -42,7 +42,7 @@ namespace ET
 
         public static ETAsyncTaskMethodBuilder Create() => new ETAsyncTaskMethodBuilder { builder = AsyncTaskMethodBuilder.Create() };
 
-        public ETTask Task => new ETTask(builder.Task);
+        public ETTask Task => new ETTask(EditorLoop.Track(builder.Task));
 
         public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => builder.Start(ref stateMachine);
 

@@ -80,9 +80,7 @@ namespace GamePlugins.InspectorEnhance
 
     public enum ButtonStyle
     {
-        CompactBox,
-        FoldoutButton,
-        Box,
+        Box = 2,
     }
 
     public class ButtonAttribute : Attribute

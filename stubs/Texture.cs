@@ -18,7 +18,6 @@ namespace UnityEngine
 
     public enum SpriteAlignment
     {
-        Center = 0,
         Custom = 9,
     }
 

@@ -76,7 +76,6 @@ namespace UnityEditor
 
     public enum SpriteImportMode
     {
-        None = 0,
         Single = 1,
         Multiple = 2,
     }
@@ -86,12 +85,10 @@ namespace UnityEditor
         Uncompressed = 0,
         Compressed = 1,
         CompressedHQ = 2,
-        CompressedLQ = 3,
     }
 
     public enum TextureImporterFormat
     {
-        Automatic = -1,
         BC7 = 25,
     }
 

@@ -177,7 +177,6 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour

@@ -166,7 +166,7 @@ public class EditorConsole
 
     private void Click(string[] words)
     {
-        MethodInfo method = AllMembers().OfType<MethodInfo>().First(m => m.Name == words[0]);
+        MethodInfo method = AllMembers().OfType<MethodInfo>().First(m => m.Name == words[0] && (m.IsPublic || m.IsDefined(typeof(ButtonAttribute))));
         ParameterInfo[] parameters = method.GetParameters();
         object result = EditorLoop.Invoke(method, Inspected, parameters.Select(p => Parse(words[1], p.ParameterType)).ToArray());
         if (method.ReturnType != typeof(void) && method.ReturnType != typeof(ET.ETTask))
