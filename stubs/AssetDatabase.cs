@@ -114,7 +114,7 @@ namespace UnityEditor
 
         internal static void Reload(string path)
         {
-            Load(Get(path));
+            Load(entries[Path.GetFullPath(path)]);
         }
 
         private static string Relative(string path)
@@ -242,6 +242,8 @@ namespace UnityEditor
 
         public static Vector2 Vector(object node) => new Vector2(Float(Map(node)["x"]), Float(Map(node)["y"]));
 
+        public static Rect Rect(object node) => new Rect(Float(Map(node)["x"]), Float(Map(node)["y"]), Float(Map(node)["width"]), Float(Map(node)["height"]));
+
         public static string Write(FormattableString text) => FormattableString.Invariant(text);
     }
 
@@ -336,7 +338,7 @@ namespace UnityEditor
             sheet = ((List<object>)Yaml.Map(data["spriteSheet"])["sprites"]).Select(Yaml.Map).Select(s => new SpriteMetaData
             {
                 name = (string)s["name"],
-                rect = new Rect(Yaml.Float(Yaml.Map(s["rect"])["x"]), Yaml.Float(Yaml.Map(s["rect"])["y"]), Yaml.Float(Yaml.Map(s["rect"])["width"]), Yaml.Float(Yaml.Map(s["rect"])["height"])),
+                rect = Yaml.Rect(s["rect"]),
                 alignment = Yaml.Int(s["alignment"]),
                 pivot = Yaml.Vector(s["pivot"]),
             }).ToList();
