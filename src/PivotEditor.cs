@@ -295,6 +295,7 @@ public class PivotEditor : EditorWindow
         // relies on matching indexes.
         ItemsRootVisualElement.Clear();
         items.Clear();
+        lastItemsCount = 0;
         bool removeBig = true;
         Texture2D bigTexture = null;
         if (bigSprite != null)

@@ -66,16 +66,14 @@ namespace GamePlugins.InspectorEnhance
 
     public class EnableIfAttribute : Attribute
     {
-        public EnableIfAttribute(string condition)
-        {
-        }
+        public EnableIfAttribute(string condition) => Condition = condition;
+        public string Condition { get; }
     }
 
     public class ShowIfAttribute : Attribute
     {
-        public ShowIfAttribute(string condition)
-        {
-        }
+        public ShowIfAttribute(string condition) => Condition = condition;
+        public string Condition { get; }
     }
 
     public enum ButtonStyle

@@ -184,6 +184,6 @@ namespace UnityEngine
 
         public float frameRate { get; set; } = 60;
         public bool isLooping => loop;
-        public float length => Math.Max(keys.Length == 0 ? 0 : keys.Max(k => k.time), 1 / frameRate);
+        public float length => (keys.Length == 0 ? 0 : keys.Max(k => k.time)) + 1 / frameRate;
     }
 }

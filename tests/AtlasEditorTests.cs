@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
@@ -68,7 +69,10 @@ public class AtlasEditorTests
         Directory.CreateDirectory("Assets/Res/Role/101空");
         Workspace.Png(Role + "Z100_stand2_01.png", 8, 0, 0, 8, 8);
 
-        Assert.Contains("dialog: 失败 | 个体为空", OpenAtlasEditor("click Genrate"));
+        string output = OpenAtlasEditor("show", "click Genrate", "set AtlasName A");
+        Assert.Contains("(Genrate) [disabled]", output);
+        Assert.Contains("图集名 (AtlasName) = null [disabled]", output);
+        Assert.Contains("disabled: Genrate\ndisabled: AtlasName", output);
         Assert.Contains("dialog: 失败 | 没有图片", workspace.Run("set Type Role", "set UnitName 101空", "click Genrate"));
         Assert.Contains("dialog: 失败 | 图集名为空", workspace.Run("set UnitName 100主角", "set AtlasName", "click Genrate"));
     }
@@ -83,17 +87,19 @@ public class AtlasEditorTests
         }
         Workspace.Png("Assets/Res/Effect/1002_0.png", 16, 0, 0, 4, 4);
 
-        string output = OpenAtlasEditor("set Type Effect", "options UnitName", "set UnitName 1001", "show", "click Genrate");
+        string output = Workspace.Start("menu 总编辑器面板", "inspect 技能编辑器", "inspect 图集编辑器", "set Type Effect", "options UnitName", "set UnitName 1001", "show", "click Genrate");
 
         Assert.Contains("图集名 (AtlasName) = Skill1001", output);
+        Assert.DoesNotContain("LoopAnimNames", output);
         Assert.Contains("dialog: 完成 | 生成完成", output);
         string meta = File.ReadAllText("Assets/Resources/Atlas/Skill/Skill1001.png.meta");
         Assert.Contains("- buildTarget: Standalone\n    overridden: 1\n    textureFormat: 25\n    compressionQuality: 100", meta);
         Assert.Contains("isReadable: 0", meta);
-        AnimationClip clip = Clip("Assets/Resources/SkillAnim/1001.anim");
-        Assert.Equal(new[] { "0 1001_0", "0.167 1001_1", "0.333 1001_2" }, Frames(clip));
+        JObject clip = JObject.Parse(File.ReadAllText("Assets/Resources/SkillAnim/1001.anim"));
+        Assert.Equal(6, (float)clip["frameRate"]);
+        Assert.Equal(new[] { "0 1001_0", "0.167 1001_1", "0.333 1001_2" }, clip["keys"].Select(k => ((float)k["time"]).ToString("0.###") + " " + k["sprite"]));
         Assert.Equal(new[] { "OnSkillAtck 0.02", "OnSkillEnd 0.333", "OnSkillAudio1 0" },
-            AnimationUtility.GetAnimationEvents(clip).Select(e => e.stringParameter + " " + e.time.ToString("0.###")));
+            clip["events"].Select(e => e["stringParameter"] + " " + ((float)e["time"]).ToString("0.###")));
     }
 
     [Fact]
@@ -105,6 +111,7 @@ public class AtlasEditorTests
 
         Assert.Contains("dialog: 错误 | 未创建本体文件夹 Assets/Resources/RoleAnim/100", OpenAtlasEditor("set Type Role", "set UnitName 100-1", "click GenrateForVariant"));
         workspace.Run("set UnitName 100主角", "click Genrate", "set UnitName 100-1");
+        Assert.Contains("disabled: Genrate", workspace.Run("click Genrate"));
         Assert.DoesNotContain("dialog", workspace.Run("click GenrateForVariant"));
         Assert.True(Directory.Exists("Assets/Resources/RoleAnim/100-1"));
         Assert.Contains("dialog: 错误 | 未创建变体图集", workspace.Run("click GenrateForVariant"));
@@ -129,6 +136,7 @@ public class AtlasEditorTests
     [Fact]
     public void MenusRepairPivotsAndRefreshAtlasImportSettings()
     {
+        Assert.DoesNotContain("exception", workspace.Run("menu Tools/刷图集读写设置", "menu 刷技能特效图集压缩设置"));
         Workspace.Png(Role + "Z100_stand2_01.png", 40, 0, 0, 4, 4);
         Workspace.Png("Assets/Resources/RoleAnim/100/100.png", 8, 0, 0, 4, 4);
         Workspace.Png("Assets/Resources/Atlas/Skill/Skill1001.png", 8, 0, 0, 4, 4);

@@ -28,7 +28,8 @@ public class PlayModeTests
         File.WriteAllBytes("Assets/Resources/Audio/hit.wav", new byte[4]);
         workspace.Run("menu 总编辑器面板", "inspect 技能编辑器", "inspect 图集编辑器", "set Type Role", "set UnitName 100主角", "click Genrate",
             "set UnitName 200敌人", "click Genrate", "set Type Effect", "set UnitName 1001", "click Genrate");
-        return workspace.Run("inspect 技能编辑器", "set CurRoleName 100主角", "set EnemyName 200敌人", "set SkillName 1001", "set NeedPopText true", "set DamageRange 7,7", "play");
+        return workspace.Run("inspect 技能编辑器", "set CurRoleName 100主角", "set EnemyName 200敌人", "set SkillName 1001", "set NeedPopText true", "set DamageRange 7,7",
+            "click Attack OuterKungfu", "play");
     }
 
     [Fact]
@@ -53,7 +54,7 @@ public class PlayModeTests
     [Fact]
     public void AttackPlaysTheSkillOnTheEnemyAndPopsItsDamage()
     {
-        Play();
+        Assert.Contains("disabled: Attack", Play());
 
         string output = workspace.Run("click Attack OuterKungfu", "wait 1", "scene Enemy1/txt");
 

@@ -13,7 +13,7 @@ public class SkillEditorTests
     [Fact]
     public void GlobalEditorListsBothPagesBoundToTheirAssets()
     {
-        workspace.Run("menu 大侠立志传/总编辑器面板");
+        workspace.Run("menu 总编辑器面板");
 
         var items = EditorWindow.Windows.OfType<GlobalEditorWindow>().Single().MenuTree.MenuItems;
         Assert.Equal(new[] { "技能编辑器", "图集编辑器" }, items.Select(i => i.Name));
@@ -83,7 +83,8 @@ public class SkillEditorTests
         Assert.Equal(EmSkillPosition.Chest, editor.EmSkillPosition);
 
         Workspace.Skills("1002\tB\tdown\t\t\t\t\t0\t1");
-        workspace.Run("click ReloadSkillConfig");
+        Assert.Contains("disabled: ReloadSkillConfig", workspace.Run("click ReloadSkillConfig"));
+        workspace.Run("play", "click ReloadSkillConfig");
         Assert.Equal(EmSkillPosition.Foot, editor.EmSkillPosition);
         Assert.Equal(new[] { "1002" }, editor.SkillPosDic.Keys);
 

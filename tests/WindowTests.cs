@@ -18,7 +18,7 @@ public class WindowTests
     [Fact]
     public void AnimationPreviewShowsEachClipWithItsFrames()
     {
-        for (int frame = 1; frame <= 3; frame++)
+        for (int frame = 1; frame <= 2; frame++)
         {
             Workspace.Png($"Assets/Res/Role/100主角/Z100_stand2_0{frame}.png", 32, 8 + frame, 4, 12, 20);
         }
@@ -75,11 +75,14 @@ public class WindowTests
         workspace.Run("ui PivotEditor PivotEditItem wheel 100");
         Assert.Equal(300, root.Q<VisualElement>("PivotEditItem").worldBound.width);
 
-        workspace.Run("ui PivotEditor Apply click", "menu 修复锚点设置");
+        workspace.Run("ui PivotEditor PivotValue value 0.25,0.5", "ui PivotEditor Apply click", "menu 修复锚点设置");
 
-        Assert.Contains("spritePivot: {x: 0.25, y: 0.25}", File.ReadAllText("Assets/Res/Role/100主角/b.png.meta"));
-        Assert.Equal(new Vector2(32, 32), SpriteList.Instance.Sprites[0].pivot);
+        Assert.Contains("spritePivot: {x: 0.25, y: 0.5}", File.ReadAllText("Assets/Res/Role/100主角/b.png.meta"));
+        Assert.Equal(new Vector2(32, 64), SpriteList.Instance.Sprites[0].pivot);
         workspace.Run("ui PivotEditor Revert click");
         Assert.Equal(-Vector2.one, root.Q<UnityEditor.UIElements.Vector2Field>("PivotValue").value);
+
+        workspace.Run("set Sprites Assets/Res/Role/100主角/b.png;Assets/Res/Role/100主角/a.png");
+        Assert.All(root.Q<VisualElement>("Grid").Children(), item => Assert.Equal(new Vector2(275, 295), item.worldBound.size));
     }
 }

@@ -37,12 +37,24 @@ public class Workspace
     /// <summary>Runs console commands and returns what they printed.</summary>
     public string Run(params string[] commands)
     {
+        return Capture(() => commands.ToList().ForEach(console.Execute));
+    }
+
+    /// <summary>Starts the console on a command file, as the README does, and returns what it printed.</summary>
+    public static string Start(params string[] commands)
+    {
+        File.WriteAllLines("commands.txt", commands);
+        return Capture(() => EditorConsole.Main(new[] { "commands.txt" }));
+    }
+
+    private static string Capture(Action commands)
+    {
         StringWriter output = new StringWriter();
         TextWriter standard = Console.Out;
         Console.SetOut(output);
         try
         {
-            commands.ToList().ForEach(console.Execute);
+            commands();
         }
         finally
         {

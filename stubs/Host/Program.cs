@@ -8,6 +8,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using CodingSeb.ExpressionEvaluator;
 using GamePlugins.InspectorEnhance;
 using GamePlugins.InspectorEnhance.Editor;
 using StandIn;
@@ -30,6 +31,8 @@ public class EditorConsole
         {
             console.Execute(line);
         }
+        // As the editor does when it quits, the assets marked dirty are written.
+        AssetDatabase.SaveAssets();
     }
 
     public void Execute(string line)
@@ -124,17 +127,18 @@ public class EditorConsole
 
     private void Show()
     {
-        foreach (MemberInfo member in AllMembers())
+        foreach (MemberInfo member in AllMembers().Where(Visible))
         {
             string label = member.GetCustomAttribute<LabelTextAttribute>()?.Text ?? member.Name;
+            string disabled = Enabled(member) ? "" : " [disabled]";
             if (member is MethodInfo && member.GetCustomAttribute<ButtonAttribute>() is ButtonAttribute button)
             {
-                Console.WriteLine("[button] " + button.Name + " (" + member.Name + ")");
+                Console.WriteLine("[button] " + button.Name + " (" + member.Name + ")" + disabled);
             }
             else if (member.GetCustomAttribute<ShowInInspectorAttribute>() != null || member.GetCustomAttribute<SerializeField>() != null
                 || member is FieldInfo field && field.IsPublic && !field.IsDefined(typeof(NonSerializedAttribute)) && Serializable(field.FieldType))
             {
-                Console.WriteLine(label + " (" + member.Name + ") = " + Format(Get(member)));
+                Console.WriteLine(label + " (" + member.Name + ") = " + Format(Get(member)) + disabled);
             }
         }
     }
@@ -148,6 +152,11 @@ public class EditorConsole
     private void Set(string name, string text)
     {
         MemberInfo member = Member(name);
+        if (!Enabled(member))
+        {
+            Console.WriteLine("disabled: " + name);
+            return;
+        }
         object value = Parse(text, member is FieldInfo f ? f.FieldType : ((PropertyInfo)member).PropertyType);
         if (member is FieldInfo field)
         {
@@ -167,12 +176,32 @@ public class EditorConsole
     private void Click(string[] words)
     {
         MethodInfo method = AllMembers().OfType<MethodInfo>().First(m => m.Name == words[0] && (m.IsPublic || m.IsDefined(typeof(ButtonAttribute))));
+        if (!Enabled(method))
+        {
+            Console.WriteLine("disabled: " + method.Name);
+            return;
+        }
         ParameterInfo[] parameters = method.GetParameters();
         object result = EditorLoop.Invoke(method, Inspected, parameters.Select(p => Parse(words[1], p.ParameterType)).ToArray());
         if (method.ReturnType != typeof(void) && method.ReturnType != typeof(ET.ETTask))
         {
             Print(result);
         }
+    }
+
+    private bool Visible(MemberInfo member)
+    {
+        return Holds(member.GetCustomAttribute<ShowIfAttribute>()?.Condition);
+    }
+
+    private bool Enabled(MemberInfo member)
+    {
+        return Visible(member) && Holds(member.GetCustomAttribute<EnableIfAttribute>()?.Condition);
+    }
+
+    private bool Holds(string condition)
+    {
+        return condition == null || (bool)new Condition(Inspected).Evaluate(condition.TrimStart('@'));
     }
 
     private object Get(MemberInfo member)
@@ -313,7 +342,7 @@ public class EditorConsole
             PrintElement(element, "");
             return;
         }
-        float[] numbers = words.Skip(3).Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+        float[] numbers = words.Skip(3).SelectMany(n => n.Split(',')).Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
         Vector2 at = element.worldBound.position + (numbers.Length > 1 ? new Vector2(numbers[0], numbers[1]) : Vector2.zero);
         switch (words[2])
         {
@@ -356,5 +385,23 @@ public class EditorConsole
         {
             PrintElement(child, indent + "  ");
         }
+    }
+
+    /// <summary>The inspector's evaluator of `@` conditions, with the inspected object's members in reach and enums compared by value.</summary>
+    private class Condition : ExpressionEvaluator
+    {
+        private static IList<IDictionary<ExpressionOperator, Func<object, object, object>>> operators;
+
+        public Condition(object context) : base(context)
+        {
+            OptionAllowNonPublicMembersAccess = true;
+            context.GetType().Assembly.GetTypes().ToList().ForEach(Types.Add);
+        }
+
+        protected override IList<IDictionary<ExpressionOperator, Func<object, object, object>>> OperatorsEvaluations => operators ??= base.OperatorsEvaluations
+            .Select(level => level.TryGetValue(ExpressionOperator.Equal, out Func<object, object, object> equal)
+                ? new Dictionary<ExpressionOperator, Func<object, object, object>>(level) { [ExpressionOperator.Equal] = (left, right) => left is Enum ? Equals(left, right) : equal(left, right) }
+                : level)
+            .ToList();
     }
 }
