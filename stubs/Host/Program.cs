@@ -130,7 +130,7 @@ public class EditorConsole
         foreach (MemberInfo member in AllMembers().Where(Visible))
         {
             string label = member.GetCustomAttribute<LabelTextAttribute>()?.Text ?? member.Name;
-            string disabled = Enabled(member) ? "" : " [disabled]";
+            string disabled = Holds(member.GetCustomAttribute<EnableIfAttribute>()?.Condition) ? "" : " [disabled]";
             if (member is MethodInfo && member.GetCustomAttribute<ButtonAttribute>() is ButtonAttribute button)
             {
                 Console.WriteLine("[button] " + button.Name + " (" + member.Name + ")" + disabled);
