@@ -43,6 +43,7 @@ public class AnimationsPreviewWindow : EditorWindow
     {
         if (string.IsNullOrEmpty(roleId))
             return;
+        infos.ForEach(info => info.TempTextures.ForEach(DestroyImmediate));
         infos.Clear();
         items.Clear();
         ContentVisualElement?.Clear();
@@ -101,6 +102,11 @@ public class AnimationsPreviewWindow : EditorWindow
             info.IsValid = info.Sprites.Count > 0;
         }
 
+        foreach (var tex in texts.Values)
+        {
+            DestroyImmediate(tex);
+        }
+
         for (var i = 0; i < infos.Count; i++)
         {
             var info = infos[i];
@@ -121,6 +127,11 @@ public class AnimationsPreviewWindow : EditorWindow
         }
     }
 
+    private void OnDestroy()
+    {
+        infos.ForEach(info => info.TempTextures.ForEach(DestroyImmediate));
+    }
+
     private void Update()
     {
         for (int i = 0; i < infos.Count; i++)
@@ -129,7 +140,7 @@ public class AnimationsPreviewWindow : EditorWindow
             if (info.IsValid)
             {
                 var item = items[i];
-                var index = Mathf.FloorToInt((float)((DateTime.Now - startTime).Ticks / 10000f / 1000 % info.Clip.length / (1f / 6)));
+                var index = Mathf.Clamp(Mathf.FloorToInt((float)((DateTime.Now - startTime).Ticks / 10000f / 1000 % info.Clip.length / (1f / info.Clip.frameRate))), 0, info.TempTextures.Count - 1);
                 item.Image.style.backgroundImage = new StyleBackground(Background.FromTexture2D(info.TempTextures[index]));
             }
         }

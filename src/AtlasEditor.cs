@@ -118,7 +118,6 @@ public class AtlasEditor : ScriptableObject
         if (!Directory.Exists($"Assets/Resources/RoleAnim/{variantId}"))
         {
             Directory.CreateDirectory($"Assets/Resources/RoleAnim/{variantId}");
-            return;
         }
         
         string[] variantAtlases = Directory.GetFiles(SkillEditor.Instance.RoleImageDirectory + "/" + variantId, "*.png");
@@ -377,7 +376,7 @@ public class AtlasEditor : ScriptableObject
                 AnimationEvent onAttackEvent = new AnimationEvent();
                 onAttackEvent.functionName = "OnAttack";
                 onAttackEvent.time = 0;
-                AnimationUtility.SetAnimationEvents(clip, new[] { onAttackEvent });
+                AnimationUtility.SetAnimationEvents(clip, AnimationUtility.GetAnimationEvents(clip).Append(onAttackEvent).ToArray());
             }
         }
 

@@ -109,6 +109,12 @@ public class PivotEditor : EditorWindow
         RefreshItems();
     }
 
+    private void OnDestroy()
+    {
+        SpriteList.Instance.OnChanged -= RefreshItems;
+        DestroyImmediate(spriteListInspector);
+    }
+
     private void OnBigEditItemScale(WheelEvent evt)
     {
         // The new scale is the current width over the 300 base times the wheel factor. A delta of
@@ -135,9 +141,14 @@ public class PivotEditor : EditorWindow
 
     /// <summary>
     /// Each sprite's importer receives the shared Pivot and is saved and reimported one at a time.
+    /// While Pivot is unset, the imported pivots stay as they are.
     /// </summary>
     private void OnApply()
     {
+        if (Pivot == -Vector2.one)
+        {
+            return;
+        }
         foreach (var sprite in SpriteList.Instance.Sprites)
         {
             TextureImporter im = AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(sprite)) as TextureImporter;

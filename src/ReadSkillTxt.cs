@@ -26,6 +26,7 @@ public class ReadSkillTxt
     public void ReadTxt(Dictionary<string, ReadTxt> Dic)
     {
         Dic.Clear();
+        List.Clear();
         var Url = Application.streamingAssetsPath + "/SkillAnchor.txt";
 
         FileStream fs;
@@ -55,6 +56,10 @@ public class ReadSkillTxt
 
         for (int i = 1; i < sArray.Length; i++)
         {
+            if (string.IsNullOrWhiteSpace(sArray[i]))
+            {
+                continue;
+            }
             string[] linecontent = sArray[i].Split('\t');
 
             ReadTxt tab = new ReadTxt();

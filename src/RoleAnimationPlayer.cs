@@ -47,7 +47,7 @@ public class RoleAnimationPlayer
         {
             LoadRoleAnimation(animName);
         }
-        return clipDic.TryGetValue(animName,out var clip)?clip.length:0f;
+        return clipDic.TryGetValue(animName,out var clip)&&clip!=null?clip.length:0f;
     }
 
     private void LoadSkin()

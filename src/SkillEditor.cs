@@ -137,8 +137,8 @@ public class SkillEditor : ScriptableObject
                 for (int j = 0; j < assets.Length; j++)
                 {
                     Sprite sprite = assets[j] as Sprite;
-                    if ((sprite != null && sprite.name == "Z" + CurRoleId + "_stand1_01.png") ||
-                        (i == paths.Length - 1 && j == assets.Length - 1))
+                    if ((sprite != null && sprite.name == "Z" + CurRoleId + "_stand1_01") ||
+                        (showTexture == null && i == paths.Length - 1 && j == assets.Length - 1))
                     {
                         sprite = assets[j] as Sprite;
                         Color[] colors = new Color[180 * 180];
@@ -461,7 +461,7 @@ public class SkillEditor : ScriptableObject
 
     private void LoadSkillAnchor()
     {
-        if (SkillPosDic.TryGetValue(SkillName, out var localTxt))
+        if (SkillName != null && SkillPosDic.TryGetValue(SkillName, out var localTxt))
         {
             if (localTxt.Anchor == "down")
             {
@@ -632,12 +632,11 @@ public class SkillEditor : ScriptableObject
         int num = 0;
         for (int i = 0; i < 3; i++)
         {
-            Skills[num].View.transform.position = pos;
+            Skills[num].View.transform.position = temp.transform.position;
             Skills[num].View.gameObject.SetActive(true);
             Skills[num].Land = temp;
             Skills[num].Play();
             temp = temp.up;
-            pos = temp.transform.position;
             num++;
         }
 

@@ -152,7 +152,9 @@ public static class TextureHelper
         {
             if (!tex.isReadable)
             {
-                (AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(tex)) as TextureImporter).isReadable = true;
+                TextureImporter importer = AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(tex)) as TextureImporter;
+                importer.isReadable = true;
+                importer.SaveAndReimport();
                 AssetDatabase.Refresh();
                 tex = AssetDatabase.LoadAssetAtPath<Texture2D>(AssetDatabase.GetAssetPath(tex));
             }

@@ -47,8 +47,19 @@ namespace UnityEngine
             pixels = new Color[newWidth * newHeight];
         }
 
+        // As in the engine, a texture whose import settings leave it unreadable keeps no pixels
+        // that scripts may read.
+        private void CheckReadable()
+        {
+            if (!isReadable)
+            {
+                throw new InvalidOperationException($"Texture '{name}' is not readable; make it readable in its import settings");
+            }
+        }
+
         public Color GetPixel(int x, int y)
         {
+            CheckReadable();
             return pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         }
 
@@ -62,6 +73,7 @@ namespace UnityEngine
 
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
+            CheckReadable();
             Color[] block = new Color[blockWidth * blockHeight];
             for (int j = 0; j < blockHeight; j++)
             {
@@ -88,6 +100,7 @@ namespace UnityEngine
 
         public byte[] GetRawTextureData()
         {
+            CheckReadable();
             return pixels.SelectMany(c => new[] { c.r, c.g, c.b, c.a }).Select(v => (byte)Math.Round(v * 255)).ToArray();
         }
 

@@ -29,6 +29,12 @@ namespace UnityEngine
             return original.Clone(parent);
         }
 
+        // The engine frees an object's native memory here; this stand-in holds none, so the
+        // garbage collector frees the managed object once nothing refers to it.
+        public static void DestroyImmediate(Object obj)
+        {
+        }
+
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";
@@ -338,6 +344,7 @@ namespace UnityEngine
         public static float Min(float a, float b) => Math.Min(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Clamp(float value, float min, float max) => Math.Clamp(value, min, max);
+        public static int Clamp(int value, int min, int max) => Math.Clamp(value, min, max);
         public static int RoundToInt(float f) => (int)Math.Round(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
     }

@@ -58,9 +58,12 @@ public class AtlasEditorTests
 
         Workspace.Png(Role + "攻击/Z100_attack_02.png", 40, 3, 3, 30, 30);
         File.Delete(Role + "Z100bad.png");
+        string attackPath = "Assets/Resources/RoleAnim/100/Z100_attack.anim";
+        File.WriteAllText(attackPath, File.ReadAllText(attackPath).Replace("\"OnAttack\"", "\"OnStep\""));
         output = workspace.Run("set UnitName 100主角", "click Genrate");
         Assert.Contains("dialog: 完成 | 警告： Z100_attack: 动画图片改变且含有事件帧，建议检查；", output);
-        Assert.Equal(2, Frames(Clip("Assets/Resources/RoleAnim/100/Z100_attack.anim")).Length);
+        Assert.Equal(2, Frames(Clip(attackPath)).Length);
+        Assert.Equal(new[] { "OnStep", "OnAttack" }, AnimationUtility.GetAnimationEvents(Clip(attackPath)).Select(e => e.functionName));
     }
 
     [Fact]
@@ -112,9 +115,8 @@ public class AtlasEditorTests
         Assert.Contains("dialog: 错误 | 未创建本体文件夹 Assets/Resources/RoleAnim/100", OpenAtlasEditor("set Type Role", "set UnitName 100-1", "click GenrateForVariant"));
         workspace.Run("set UnitName 100主角", "click Genrate", "set UnitName 100-1");
         Assert.Contains("disabled: Genrate", workspace.Run("click Genrate"));
-        Assert.DoesNotContain("dialog", workspace.Run("click GenrateForVariant"));
-        Assert.True(Directory.Exists("Assets/Resources/RoleAnim/100-1"));
         Assert.Contains("dialog: 错误 | 未创建变体图集", workspace.Run("click GenrateForVariant"));
+        Assert.True(Directory.Exists("Assets/Resources/RoleAnim/100-1"));
         File.Copy("Assets/Resources/RoleAnim/100/100.png", "Assets/Res/Role/100-1/100-1.png");
 
         Assert.DoesNotContain("dialog", workspace.Run("click GenrateForVariant"));

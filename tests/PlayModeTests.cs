@@ -146,5 +146,13 @@ public class PlayModeTests
         workspace.Run("wait 0.1");
         Assert.Equal("40", enemy.Text.text);
         Assert.Equal("Z200_die", EditorLoop.ClipOf(enemy.GameObject.GetComponent<Animator>()).name);
+
+        // Without a hit clip the hit lasts no time and the enemy goes straight back to stand2.
+        File.Delete("Assets/Resources/RoleAnim/200/Z200_hit.anim");
+        workspace.Run("wait 0.1");
+        SkillEditorRole other = workspace.Get<List<SkillEditorRole>>(Editor, "Enemies")[2];
+        other.MiddleEffect(new SkillEditorBattleParams { DamageValue = 5 }).Coroutine();
+        workspace.Run("wait 0.1");
+        Assert.Equal("Z200_stand2", EditorLoop.ClipOf(other.GameObject.GetComponent<Animator>()).name);
     }
 }

@@ -25,18 +25,20 @@ public class WindowTests
         Workspace.Png("Assets/Res/Role/100主角/Z100_attack_01.png", 32, 8, 8, 16, 16);
         workspace.Run("menu 总编辑器面板", "inspect 技能编辑器", "inspect 图集编辑器", "set Type Role", "set UnitName 100主角", "click Genrate");
         File.WriteAllText("Assets/Resources/RoleAnim/100/Z100_empty.anim", "{\"frameRate\":6,\"events\":[],\"keys\":[]}");
+        // At 3 frames a second the clip lasts 0.5 s; its two frames must not be counted at 6 a second.
+        File.WriteAllText("Assets/Resources/RoleAnim/100/Z100_slow.anim", File.ReadAllText("Assets/Resources/RoleAnim/100/Z100_stand2.anim").Replace("\"frameRate\": 6.0", "\"frameRate\": 3.0"));
 
         workspace.Run("inspect 技能编辑器", "set CurRoleName 100主角", "click OpenAnimationsPreviewWindow");
 
         VisualElement root = EditorWindow.Windows.OfType<AnimationsPreviewWindow>().Single().rootVisualElement;
-        Assert.Equal(new[] { "Z100_attack", "Z100_empty[失效]", "Z100_stand2[循环]" }, Elements(root, "AnimName").Select(l => ((Label)l).text).OrderBy(t => t));
+        Assert.Equal(new[] { "Z100_attack", "Z100_empty[失效]", "Z100_slow[循环]", "Z100_stand2[循环]" }, Elements(root, "AnimName").Select(l => ((Label)l).text).OrderBy(t => t));
         List<VisualElement> images = Elements(root, "Image").ToList();
         Assert.Null(images.Single(i => i.parent.Q<Label>("AnimName").text.Contains("失效")).style.backgroundImage.value.texture);
         VisualElement stand = images.Single(i => i.parent.Q<Label>("AnimName").text.Contains("stand2"));
         HashSet<Texture2D> shown = new HashSet<Texture2D>();
         for (int i = 0; i < 8; i++)
         {
-            workspace.Run("wait 0.05");
+            Assert.DoesNotContain("exception", workspace.Run("wait 0.05"));
             shown.Add(stand.style.backgroundImage.value.texture);
         }
         Assert.Equal(2, shown.Count);
@@ -79,8 +81,9 @@ public class WindowTests
 
         Assert.Contains("spritePivot: {x: 0.25, y: 0.5}", File.ReadAllText("Assets/Res/Role/100主角/b.png.meta"));
         Assert.Equal(new Vector2(32, 64), SpriteList.Instance.Sprites[0].pivot);
-        workspace.Run("ui PivotEditor Revert click");
+        workspace.Run("ui PivotEditor Revert click", "ui PivotEditor Apply click");
         Assert.Equal(-Vector2.one, root.Q<UnityEditor.UIElements.Vector2Field>("PivotValue").value);
+        Assert.Contains("spritePivot: {x: 0.25, y: 0.5}", File.ReadAllText("Assets/Res/Role/100主角/b.png.meta"));
 
         workspace.Run("set Sprites Assets/Res/Role/100主角/b.png;Assets/Res/Role/100主角/a.png");
         Assert.All(root.Q<VisualElement>("Grid").Children(), item => Assert.Equal(new Vector2(275, 295), item.worldBound.size));
