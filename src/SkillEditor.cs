@@ -627,7 +627,7 @@ public class SkillEditor : ScriptableObject
 
     public void GenerateSkillMiddleColumn(int index)
     {
-        Vector3 pos = Lands[index].transform.position;
+        Vector3 pos;
         LandPos temp = Lands[index];
         int num = 0;
         for (int i = 0; i < 3; i++)
