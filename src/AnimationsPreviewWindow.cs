@@ -53,7 +53,7 @@ public class AnimationsPreviewWindow : EditorWindow
             cs[i] = new Color(0, 0, 0, 0);
         }
 
-        var texts = new Dictionary<Texture2D, Texture2D>();
+        var textureCopies = new Dictionary<Texture2D, Texture2D>();
         var paths = Directory.GetFiles($"Assets/Resources/RoleAnim/{roleId}", "*.anim");
         foreach (var path in paths)
         {
@@ -71,25 +71,25 @@ public class AnimationsPreviewWindow : EditorWindow
                 if (frame.value != null && frame.value is Sprite sp)
                 {
                     info.Sprites.Add(sp);
-                    if (!texts.TryGetValue(sp.texture, out var tex))
+                    if (!textureCopies.TryGetValue(sp.texture, out var tex))
                     {
                         tex = new Texture2D(sp.texture.width, sp.texture.height, sp.texture.format, false);
                         tex.LoadRawTextureData(sp.texture.GetRawTextureData());
                         tex.Apply();
-                        texts[sp.texture] = tex;
+                        textureCopies[sp.texture] = tex;
                     }
-                    var tex2 = new Texture2D(180, 180, tex.format, false);
-                    info.TempTextures.Add(tex2);
+                    var frameTexture = new Texture2D(180, 180, tex.format, false);
+                    info.TempTextures.Add(frameTexture);
                     var targetX = 90 - (int)sp.pivot.x + 1;
                     var x = Mathf.Max(0, targetX);
                     var targetY = 90 - (int)sp.pivot.y + 1;
                     var y = Mathf.Max(0, targetY);
                     var resultWidth = Mathf.Min((int)sp.rect.width - (targetX >= 0 ? 0 : -targetX), 180 - x);
                     var resultHeight = Mathf.Min((int)sp.rect.height - (targetY >= 0 ? 0 : -targetY), 180 - y);
-                    tex2.SetPixels(0, 0, 180, 180, cs);
-                    tex2.SetPixels(x, y, resultWidth, resultHeight, tex.GetPixels((int)sp.rect.min.x + (targetX >= 0 ? 0 : -targetX), (int)sp.rect.min.y + (targetY >= 0 ? 0 : -targetY), resultWidth,
+                    frameTexture.SetPixels(0, 0, 180, 180, cs);
+                    frameTexture.SetPixels(x, y, resultWidth, resultHeight, tex.GetPixels((int)sp.rect.min.x + (targetX >= 0 ? 0 : -targetX), (int)sp.rect.min.y + (targetY >= 0 ? 0 : -targetY), resultWidth,
                         resultHeight));
-                    tex2.Apply();
+                    frameTexture.Apply();
                 }
                 else
                 {
@@ -102,7 +102,7 @@ public class AnimationsPreviewWindow : EditorWindow
             info.IsValid = info.Sprites.Count > 0;
         }
 
-        foreach (var tex in texts.Values)
+        foreach (var tex in textureCopies.Values)
         {
             DestroyImmediate(tex);
         }
@@ -140,7 +140,7 @@ public class AnimationsPreviewWindow : EditorWindow
             if (info.IsValid)
             {
                 var item = items[i];
-                var index = Mathf.Clamp(Mathf.FloorToInt((float)((DateTime.Now - startTime).Ticks / 10000f / 1000 % info.Clip.length / (1f / info.Clip.frameRate))), 0, info.TempTextures.Count - 1);
+                var index = Mathf.Clamp(Mathf.FloorToInt((DateTime.Now - startTime).Ticks / 10000f / 1000 % info.Clip.length / (1f / info.Clip.frameRate)), 0, info.TempTextures.Count - 1);
                 item.Image.style.backgroundImage = new StyleBackground(Background.FromTexture2D(info.TempTextures[index]));
             }
         }
