@@ -92,12 +92,12 @@ public class RoleAnimationPlayer
         int index = infoDic.Count;
         if (!clipDic.TryGetValue(animName, out AnimationClip animClip))
         {
-            var Any = role.IsPlayer ? "B" : "Z";
-            animClip = Resources.Load("RoleAnim/" + role.Tid + "/" + Any + role.Tid + "_" + animName, typeof(AnimationClip)) as AnimationClip;
+            var prefix = role.IsPlayer ? "B" : "Z";
+            animClip = Resources.Load("RoleAnim/" + role.Tid + "/" + prefix + role.Tid + "_" + animName, typeof(AnimationClip)) as AnimationClip;
 
             if (animClip == null)
             {
-                Debug.LogError("不存在动画：" + "RoleAnim/" + role.Tid + "/" + Any + role.Tid + "_" + animName);
+                Debug.LogError("不存在动画：" + "RoleAnim/" + role.Tid + "/" + prefix + role.Tid + "_" + animName);
             }
             clipDic[animName] = animClip;
         }
