@@ -139,9 +139,7 @@ public static class TextureHelper
 
         // Loads the imported asset from disk and returns it instead of the in-memory packing
         // texture.
-        Texture2D ret = AssetDatabase.LoadAssetAtPath<Texture2D>(textureImporter.assetPath);
-        
-        return ret;
+        return AssetDatabase.LoadAssetAtPath<Texture2D>(textureImporter.assetPath);
     }
 
     public static Texture2D SliceTexture(Texture2D tex, int edgeSize, out Rect rect)
