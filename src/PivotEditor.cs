@@ -151,9 +151,9 @@ public class PivotEditor : EditorWindow
         }
         foreach (var sprite in SpriteList.Instance.Sprites)
         {
-            TextureImporter im = AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(sprite)) as TextureImporter;
-            im.spritePivot = new Vector2(Pivot.x, Pivot.y);
-            im.SaveAndReimport();
+            TextureImporter importer = AssetImporter.GetAtPath(AssetDatabase.GetAssetPath(sprite)) as TextureImporter;
+            importer.spritePivot = Pivot;
+            importer.SaveAndReimport();
         }
     }
 
@@ -283,7 +283,7 @@ public class PivotEditor : EditorWindow
         }
         else
         {
-            pivot = new Vector2(sprite.pivot.x, sprite.pivot.y);
+            pivot = sprite.pivot;
         }
 
         VisualElement spriteElement = item.Q<VisualElement>("Sprite");
