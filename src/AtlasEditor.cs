@@ -298,10 +298,10 @@ public class AtlasEditor : ScriptableObject
         {
             keyValuePair.Value.Sort((a, b) => a.name.CompareTo(b.name));
 
-            var outp = GenerateRoleAnimationClip(keyValuePair.Value, id, keyValuePair.Key);
-            if (outp != null)
+            var clipWarning = GenerateRoleAnimationClip(keyValuePair.Value, id, keyValuePair.Key);
+            if (clipWarning != null)
             {
-                warningWhenAnimExist += outp + "\n";
+                warningWhenAnimExist += clipWarning + "\n";
             }
         }
         
@@ -482,11 +482,11 @@ public class AtlasEditor : ScriptableObject
 
         #region 生成动画
 
-        var outp = GenerateSkillEffectAnimationClip(animName, spritesToGenerate);
+        var clipWarning = GenerateSkillEffectAnimationClip(animName, spritesToGenerate);
 
-        if (outp != null)
+        if (clipWarning != null)
         {
-            warning += outp + "\n";
+            warning += clipWarning + "\n";
         }
 
         #endregion
