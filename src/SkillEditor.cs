@@ -140,7 +140,6 @@ public class SkillEditor : ScriptableObject
                     if ((sprite != null && sprite.name == "Z" + CurRoleId + "_stand1_01") ||
                         (showTexture == null && i == paths.Length - 1 && j == assets.Length - 1))
                     {
-                        sprite = assets[j] as Sprite;
                         Color[] colors = new Color[180 * 180];
                         for (int k = 0; k < colors.Length; k++)
                         {
@@ -477,8 +476,8 @@ public class SkillEditor : ScriptableObject
         BaoJiDic.Clear();
         ZhongDuDic.Clear();
 
-        BaoJiDic.Clear();
-        BaoJiDic.Clear();
+        LiuXueDic.Clear();
+        ZhiLiaoDic.Clear();
 
         string baojiChars = "fghq疗wejlt>";
         string zhongDuChars = "零一二三四五六七八九毒";
@@ -593,12 +592,10 @@ public class SkillEditor : ScriptableObject
 
     public void GenerateSkillMiddleRow(int index)
     {
-        Vector3 pos;
         LandPos temp = Lands[index].left.left;
         for (int i = -2; i < 3; i++)
         {
-            pos = temp.transform.position;
-            Skills[i + 2].View.transform.position = pos;
+            Skills[i + 2].View.transform.position = temp.transform.position;
             Skills[i + 2].View.gameObject.SetActive(true);
             Skills[i + 2].Land = temp;
             Skills[i + 2].Play();
@@ -627,7 +624,6 @@ public class SkillEditor : ScriptableObject
 
     public void GenerateSkillMiddleColumn(int index)
     {
-        Vector3 pos;
         LandPos temp = Lands[index];
         int num = 0;
         for (int i = 0; i < 3; i++)
@@ -643,8 +639,7 @@ public class SkillEditor : ScriptableObject
         for (int i = 1; i < 3; i++)
         {
             temp = i == 1 ? Lands[index].down : temp.down;
-            pos = temp.transform.position;
-            Skills[num].View.transform.position = pos;
+            Skills[num].View.transform.position = temp.transform.position;
             Skills[num].View.gameObject.SetActive(true);
             Skills[num].Land = temp;
             Skills[num].Play();
@@ -749,9 +744,9 @@ public class SkillEditor : ScriptableObject
     public void GenerateSkillSmallCube(int index)
     {
         int num = 0;
-        LandPos colunmTemp = Lands[index];
-        colunmTemp = colunmTemp.left.up;
-        LandPos temp = colunmTemp;
+        LandPos columnTemp = Lands[index];
+        columnTemp = columnTemp.left.up;
+        LandPos temp = columnTemp;
         for (int i = 0; i < 3; i++)
         {
             for (int j = 0; j < 3; j++)
@@ -764,21 +759,21 @@ public class SkillEditor : ScriptableObject
                 temp = temp.down;
             }
 
-            colunmTemp = colunmTemp.right;
-            temp = colunmTemp;
+            columnTemp = columnTemp.right;
+            temp = columnTemp;
         }
     }
 
     public void GenerateSkillMiddleCube(int index)
     {
         int num = 0;
-        LandPos colunmTemp = Lands[index];
+        LandPos columnTemp = Lands[index];
         for (int i = 0; i < 3; i++)
         {
-            colunmTemp = colunmTemp.left.up;
+            columnTemp = columnTemp.left.up;
         }
 
-        LandPos temp = colunmTemp;
+        LandPos temp = columnTemp;
         for (int i = 0; i < 7; i++)
         {
             for (int j = 0; j < 7; j++)
@@ -795,12 +790,12 @@ public class SkillEditor : ScriptableObject
                 temp = temp.down;
             }
 
-            colunmTemp = colunmTemp.right;
-            temp = colunmTemp;
+            columnTemp = columnTemp.right;
+            temp = columnTemp;
         }
 
-        colunmTemp = Lands[index].up.left;
-        temp = colunmTemp;
+        columnTemp = Lands[index].up.left;
+        temp = columnTemp;
         for (int i = 0; i < 3; i++)
         {
             for (int j = 0; j < 3; j++)
@@ -817,8 +812,8 @@ public class SkillEditor : ScriptableObject
                 temp = temp.down;
             }
 
-            colunmTemp = colunmTemp.right;
-            temp = colunmTemp;
+            columnTemp = columnTemp.right;
+            temp = columnTemp;
         }
     }
 
@@ -826,13 +821,13 @@ public class SkillEditor : ScriptableObject
     public void GenerateSkillBigCube(int index)
     {
         int num = 0;
-        LandPos colunmTemp = Lands[index];
+        LandPos columnTemp = Lands[index];
         for (int i = 0; i < 2; i++)
         {
-            colunmTemp = colunmTemp.left.up;
+            columnTemp = columnTemp.left.up;
         }
 
-        LandPos temp = colunmTemp;
+        LandPos temp = columnTemp;
         for (int i = 0; i < 5; i++)
         {
             for (int j = 0; j < 5; j++)
@@ -845,8 +840,8 @@ public class SkillEditor : ScriptableObject
                 temp = temp.down;
             }
 
-            colunmTemp = colunmTemp.right;
-            temp = colunmTemp;
+            columnTemp = columnTemp.right;
+            temp = columnTemp;
         }
     }
 }
